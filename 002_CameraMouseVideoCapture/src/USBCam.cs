@@ -258,19 +258,19 @@ namespace CameraMouse.VideoCapture
                     // graph itself.
                     if (capFilter != null)
                     {
-                        Marshal.ReleaseComObject(capFilter);
+                        if (Marshal.IsComObject(capFilter)) Marshal.ReleaseComObject(capFilter);
                         capFilter = null;
                     }
                             
                     if (sampGrabber != null)
                     {
-                        Marshal.ReleaseComObject(sampGrabber);
+                        if (Marshal.IsComObject(sampGrabber)) Marshal.ReleaseComObject(sampGrabber);
                         sampGrabber = null;
                     }
 
                     if (capGraph != null)
                     {
-                        Marshal.ReleaseComObject(capGraph);
+                        if (Marshal.IsComObject(capGraph)) Marshal.ReleaseComObject(capGraph);
                         capGraph = null;
                     }
                 }
@@ -482,19 +482,19 @@ namespace CameraMouse.VideoCapture
 
             if (_filterGraph != null)
             {
-                Marshal.ReleaseComObject(_filterGraph);
+                if (Marshal.IsComObject(_filterGraph)) Marshal.ReleaseComObject(_filterGraph);
                 _filterGraph = null;
             }
 
             if (_vidControl != null)
             {
-                Marshal.ReleaseComObject(_vidControl);
+                if (Marshal.IsComObject(_vidControl)) Marshal.ReleaseComObject(_vidControl);
                 _vidControl = null;
             }
 
             if (_pinStill != null)
             {
-                Marshal.ReleaseComObject(_pinStill);
+                if (Marshal.IsComObject(_pinStill)) Marshal.ReleaseComObject(_pinStill);
                 _pinStill = null;
             }
         }
@@ -537,27 +537,27 @@ namespace CameraMouse.VideoCapture
                 IntPtr topLine = _imgPtr;
                 // Each pass swaps row line-1 with row h-line through the one-row buffer lineTemp.
                 // With h = 480, the first pass swaps row 0 with row 479.
-                for (int line = 1; line < halfheight; line++)
+                for (int line = 1; line <= halfheight; line++)
                 {
                     USBCam.CopyMemory(lineTemp, topLine, _stride);   // copy _imgPtr topline to lineTemp
-                    IntPtr ptr = (IntPtr)(_imgPtr.ToInt32() + (h - line) * _stride);
+                    IntPtr ptr = (IntPtr)(_imgPtr.ToInt64() + (h - line) * _stride);
                     // swap buffer lines horizontally
                     USBCam.CopyMemory(topLine, ptr, _stride);
                     USBCam.CopyMemory(ptr, lineTemp, _stride);
-                    topLine = (IntPtr)(_imgPtr.ToInt32() + line * _stride);
+                    topLine = (IntPtr)(_imgPtr.ToInt64() + line * _stride);
                 }
 
                 // mirrors all pixels horizontally
-                for (int line = 1; line < h; line++)
+                for (int line = 1; line <= h; line++)
                 {
-                    for (int col = 1; col < halfwidth; col++)
+                    for (int col = 1; col <= halfwidth; col++)
                     {
                         int startLine = (line - 1) * _stride;
                         int offset = (col - 1) * 3;
-                        topLine = (IntPtr)(_imgPtr.ToInt32() + startLine + offset);
+                        topLine = (IntPtr)(_imgPtr.ToInt64() + startLine + offset);
                         USBCam.CopyMemory(lineTemp, topLine, 3);
                         offset = line * _stride - col * 3;
-                        IntPtr ptr = (IntPtr)(_imgPtr.ToInt32() + offset);
+                        IntPtr ptr = (IntPtr)(_imgPtr.ToInt64() + offset);
                         USBCam.CopyMemory(topLine, ptr, 3);
                         USBCam.CopyMemory(ptr, lineTemp, 3);
                     }
@@ -670,7 +670,7 @@ namespace CameraMouse.VideoCapture
             {
                 if (filter != null)
                 {
-                    Marshal.ReleaseComObject(filter);
+                    if (Marshal.IsComObject(filter)) Marshal.ReleaseComObject(filter);
                     filter = null;
                 }
             }
