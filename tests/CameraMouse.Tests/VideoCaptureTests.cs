@@ -1,0 +1,141 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Runtime.InteropServices;
+using CameraMouse.VideoCapture;
+using Xunit;
+
+namespace CameraMouse.Tests
+{
+    /// <summary>
+    /// USBCam on the stand-in cameras: pictures that each test makes in a folder of its own.
+    /// </summary>
+    public class VideoCaptureTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        private readonly string _previousPictures = Environment.GetEnvironmentVariable("CAMERA_PICTURES");
+
+        public VideoCaptureTests()
+        {
+            Directory.CreateDirectory(_folder);
+            Environment.SetEnvironmentVariable("CAMERA_PICTURES", _folder);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("CAMERA_PICTURES", _previousPictures);
+            Directory.Delete(_folder, true);
+        }
+
+        /// <summary>
+        /// A picture whose pixels all differ.
+        /// </summary>
+        private static Color PixelAt(int x, int y)
+        {
+            return Color.FromArgb(10 * x, 20 * y, x + 6 * y);
+        }
+
+        private string AddCamera(string name)
+        {
+            string path = Path.Combine(_folder, name + ".png");
+            using (Bitmap picture = new Bitmap(6, 4))
+            {
+                for (int y = 0; y < picture.Height; y++)
+                {
+                    for (int x = 0; x < picture.Width; x++)
+                    {
+                        picture.SetPixel(x, y, PixelAt(x, y));
+                    }
+                }
+                picture.Save(path, ImageFormat.Png);
+            }
+            return path;
+        }
+
+        [Fact]
+        public void FindCameraNamesListsEachPictureButLeadScreenCapture()
+        {
+            string path = AddCamera("front");
+            AddCamera("LEAD Screen Capture");
+
+            USBCam.CameraDef camera = Assert.Single(USBCam.FindCameraNames());
+
+            Assert.Equal("front", camera.Name);
+            Assert.Equal(path, camera.DevPath);
+        }
+
+        [Fact]
+        public void InitializeGivesThePictureSizeAndStride()
+        {
+            using (USBCam camera = new USBCam(AddCamera("front")))
+            using (USBCam missing = new USBCam(Path.Combine(_folder, "none.png")))
+            {
+                Assert.True(camera.Initialize());
+                Assert.Equal(new Size(6, 4), camera.VideoSize);
+                Assert.Equal(18, camera.Stride);
+
+                Assert.True(missing.Initialize());
+                Assert.Equal(Size.Empty, missing.VideoSize);
+            }
+        }
+
+        [Fact]
+        public void SnapshotIsUprightAndMirrored()
+        {
+            using (USBCam camera = new USBCam(AddCamera("front")))
+            {
+                camera.Initialize();
+                byte[] image = new byte[camera.Stride * 4];
+                Marshal.Copy(camera.Snapshot(), image, 0, image.Length);
+
+                for (int r = 0; r < 4; r++)
+                {
+                    for (int c = 0; c < 6; c++)
+                    {
+                        Color expected = PixelAt(5 - c, r);
+                        int i = r * camera.Stride + c * 3;
+                        Assert.Equal(new[] { expected.B, expected.G, expected.R }, new[] { image[i], image[i + 1], image[i + 2] });
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void StartRunsOnceUntilStop()
+        {
+            using (USBCam camera = new USBCam(AddCamera("front")))
+            {
+                camera.Initialize();
+                Assert.True(camera.Start());
+                Assert.False(camera.Start());
+                Assert.True(camera.Stop());
+            }
+        }
+
+        [Fact]
+        public void DisplayPropertyPageShowsTheCamerasDialogOnceInitialized()
+        {
+            using (USBCam camera = new USBCam(AddCamera("front")))
+            using (DialogCloser closer = new DialogCloser())
+            {
+                camera.DisplayPropertyPage(IntPtr.Zero);
+                Assert.Empty(closer.Shown);
+
+                camera.Initialize();
+                camera.DisplayPropertyPage(IntPtr.Zero);
+                Assert.Equal("front", Assert.Single(closer.Shown));
+            }
+        }
+
+        [Fact]
+        public void DisposeAfterSnapshotReturns()
+        {
+            USBCam camera = new USBCam(AddCamera("front"));
+            camera.Initialize();
+            camera.Snapshot();
+
+            camera.Dispose();
+        }
+    }
+}
