@@ -13,19 +13,11 @@ namespace CameraMouse.Tests
     /// </summary>
     public class VideoCaptureTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-        private readonly string _previousPictures = Environment.GetEnvironmentVariable("CAMERA_PICTURES");
-
-        public VideoCaptureTests()
-        {
-            Directory.CreateDirectory(_folder);
-            Environment.SetEnvironmentVariable("CAMERA_PICTURES", _folder);
-        }
+        private readonly TemporaryFolder _pictures = new TemporaryFolder("CAMERA_PICTURES");
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("CAMERA_PICTURES", _previousPictures);
-            Directory.Delete(_folder, true);
+            _pictures.Dispose();
         }
 
         /// <summary>
@@ -38,7 +30,15 @@ namespace CameraMouse.Tests
 
         private string AddCamera(string name)
         {
-            string path = Path.Combine(_folder, name + ".png");
+            return AddCamera(_pictures.FullPath, name);
+        }
+
+        /// <summary>
+        /// A stand-in camera: a 6 by 4 picture in the folder.
+        /// </summary>
+        internal static string AddCamera(string folder, string name)
+        {
+            string path = Path.Combine(folder, name + ".png");
             using (Bitmap picture = new Bitmap(6, 4))
             {
                 for (int y = 0; y < picture.Height; y++)
@@ -69,7 +69,7 @@ namespace CameraMouse.Tests
         public void InitializeGivesThePictureSizeAndStride()
         {
             using (USBCam camera = new USBCam(AddCamera("front")))
-            using (USBCam missing = new USBCam(Path.Combine(_folder, "none.png")))
+            using (USBCam missing = new USBCam(Path.Combine(_pictures.FullPath, "none.png")))
             {
                 Assert.True(camera.Initialize());
                 Assert.Equal(new Size(6, 4), camera.VideoSize);
