@@ -68,7 +68,7 @@ namespace DirectShowLib
             using (Form dialog = new Form())
             {
                 dialog.Text = _cameraName;
-                dialog.Controls.Add(new Label { Text = "Camera " + _cameraName + ", " + Frame.Length / 3 / Picture.Height + " x " + Picture.Height, AutoSize = true });
+                dialog.Controls.Add(new Label { Text = "Camera " + _cameraName + ", " + Picture.Width + " x " + Picture.Height, AutoSize = true });
                 dialog.ShowDialog(Control.FromHandle(hwnd));
             }
             return 0;

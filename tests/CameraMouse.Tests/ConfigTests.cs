@@ -9,22 +9,17 @@ namespace CameraMouse.Tests
 {
     public class ConfigTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-
-        public ConfigTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
+        private readonly TemporaryFolder _profile = new TemporaryFolder("USERPROFILE");
 
         public void Dispose()
         {
-            Directory.Delete(_folder, true);
+            _profile.Dispose();
         }
 
         private CameraMouseConfig NewConfig()
         {
             CameraMouseConfig config = new CameraMouseConfig();
-            config.ConfigFilePath = Path.Combine(_folder, "settings.xml");
+            config.ConfigFilePath = Path.Combine(_profile.FullPath, "settings.xml");
             return config;
         }
 
