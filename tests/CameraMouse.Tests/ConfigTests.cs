@@ -114,7 +114,7 @@ namespace CameraMouse.Tests
         }
 
         [Fact]
-        public void LoadRefusesAFileThatIsNotXml()
+        public void LoadRefusesAFileThatIsNotXmlAndLetsTheDefaultsBeSaved()
         {
             CameraMouseConfig config = NewConfig();
             File.WriteAllText(config.ConfigFilePath, "not a settings file");
@@ -122,6 +122,9 @@ namespace CameraMouse.Tests
             using (DialogCloser closer = new DialogCloser())
             {
                 Assert.False(config.LoadConfig());
+                config.DefaultConfig();
+                config.SaveConfig();
+                Assert.True(config.LoadConfig());
                 Assert.Equal("Error Reading Saved Settings", Assert.Single(closer.Shown));
             }
         }

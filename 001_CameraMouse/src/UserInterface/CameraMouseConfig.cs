@@ -76,9 +76,10 @@ namespace CameraMouse.UserInterface
             try
             {
                 xSer = new XmlSerializer(System.Type.GetType(className));
-                System.IO.Stream stream = new System.IO.FileStream(file, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
-                config = (CameraMouseConfig)xSer.Deserialize(stream);
-                stream.Close();
+                using (System.IO.Stream stream = new System.IO.FileStream(file, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None))
+                {
+                    config = (CameraMouseConfig)xSer.Deserialize(stream);
+                }
 
                 if (config.ProductName != StringResource.ProductName || config.Version != StringResource.ProductVersion)
                 {
