@@ -32,7 +32,11 @@ namespace CameraMouse
 
             using (USBCam camera = new USBCam(config.Moniker))
             {
-                camera.Initialize();
+                if (!camera.Initialize())
+                {
+                    MessageBox.Show("The camera could not be opened.", StringResource.ProductName);
+                    return;
+                }
                 Form form = new Form();
                 form.Text = StringResource.ProductName;
                 form.ClientSize = camera.VideoSize;

@@ -251,6 +251,7 @@ namespace CameraMouse.VideoCapture
                  }
                 catch (Exception e)
                 {
+                    return false;
                 }
                 finally
                 {
@@ -275,7 +276,6 @@ namespace CameraMouse.VideoCapture
                     }
                 }
             }
-            // Also reached when a step above threw, because the catch discards the exception.
             return true;
         }
 
@@ -567,10 +567,11 @@ namespace CameraMouse.VideoCapture
             catch (Exception e)
             {
                 // On any failure the request is withdrawn and the graph stopped, so a late frame
-                // does not write into the buffer after the caller has it.
+                // does not write into the buffer after the caller has it, and no picture is returned.
                 LogMsg(e.Message);
                 WantOne = false;
                 Stop();
+                return IntPtr.Zero;
             }
             // The returned pointer is this instance's own buffer. The next Snapshot overwrites it,
             // and Initialize or Dispose frees it.
@@ -670,6 +671,7 @@ namespace CameraMouse.VideoCapture
             {
                 if (filter != null)
                 {
+                    _filterGraph.RemoveFilter(filter);
                     if (Marshal.IsComObject(filter)) Marshal.ReleaseComObject(filter);
                     filter = null;
                 }

@@ -42,6 +42,11 @@ namespace DirectShowLib
             return 0;
         }
 
+        public int RemoveFilter(IBaseFilter pFilter)
+        {
+            return _filters.Remove(pFilter) ? 0 : E_FAIL;
+        }
+
         /// <summary>
         /// The moniker is the path of the camera's picture.
         /// </summary>

@@ -14,6 +14,7 @@ namespace DirectShowLib
     {
         int AddFilter(IBaseFilter pFilter, string pName);
         int AddSourceFilterForMoniker(string pMoniker, object pCtx, string lpcwstrFilterName, out IBaseFilter ppFilter);
+        int RemoveFilter(IBaseFilter pFilter);
         int Connect(IPin ppinOut, IPin ppinIn);
     }
 

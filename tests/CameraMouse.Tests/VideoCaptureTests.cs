@@ -75,15 +75,16 @@ namespace CameraMouse.Tests
                 Assert.Equal(new Size(6, 4), camera.VideoSize);
                 Assert.Equal(18, camera.Stride);
 
-                Assert.True(missing.Initialize());
+                Assert.False(missing.Initialize());
                 Assert.Equal(Size.Empty, missing.VideoSize);
             }
         }
 
         [Fact]
-        public void SnapshotIsUprightAndMirrored()
+        public void SnapshotIsUprightAndMirroredAndNoneOnceTheCameraIsGone()
         {
-            using (USBCam camera = new USBCam(AddCamera("front")))
+            string path = AddCamera("front");
+            using (USBCam camera = new USBCam(path))
             {
                 camera.Initialize();
                 byte[] image = new byte[camera.Stride * 4];
@@ -98,6 +99,11 @@ namespace CameraMouse.Tests
                         Assert.Equal(new[] { expected.B, expected.G, expected.R }, new[] { image[i], image[i + 1], image[i + 2] });
                     }
                 }
+
+                camera.Stop();
+                File.Delete(path);
+                Assert.False(camera.Initialize());
+                Assert.Equal(IntPtr.Zero, camera.Snapshot());
             }
         }
 
