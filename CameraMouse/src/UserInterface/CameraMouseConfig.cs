@@ -61,8 +61,7 @@ namespace CameraMouse.UserInterface
             {
                 IDictionary userEnvironmentVariables = Environment.GetEnvironmentVariables();
                 //Set the file as "<user profile>\Camera Mouse\default_usercfg_appname_v1.0.xml".  Replace spaces with underscores in the appname.
-                string localAppData = userEnvironmentVariables["USERPROFILE"] + "\\Camera Mouse\\default_usercfg_" + StringResource.ProductName.Replace(' ', '_') + "_v1.0.xml";
-                return localAppData;
+                return userEnvironmentVariables["USERPROFILE"] + "\\Camera Mouse\\default_usercfg_" + StringResource.ProductName.Replace(' ', '_') + "_v1.0.xml";
 		        }
         }
         
