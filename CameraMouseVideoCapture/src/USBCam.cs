@@ -9,7 +9,6 @@ using System.Windows.Forms;
 
 namespace CameraMouse.VideoCapture
 {
-    using System.Runtime.InteropServices;
     using DirectShowLib;
 
     public class USBCam : ISampleGrabberCB, IDisposable
@@ -324,7 +323,7 @@ namespace CameraMouse.VideoCapture
         /// Needs Initialize to have built _filterGraph. The video fills the control's client area
         /// at the time of the call and does not follow later resizes.
         /// </summary>
-        public void ConfigVideoWindow(System.Windows.Forms.Control hControl)
+        public void ConfigVideoWindow(System.Windows.Forms.Control control)
         {
             int hr;
             IVideoWindow videoWindow;
@@ -335,11 +334,11 @@ namespace CameraMouse.VideoCapture
                 videoWindow = _filterGraph as IVideoWindow;
 
                 // Set the video window to be a child of the main window
-                hr = videoWindow.put_Owner(hControl.Handle);
+                hr = videoWindow.put_Owner(control.Handle);
                 DsError.ThrowExceptionForHR(hr);
 
                 // We want to receive all window messages
-                hr = videoWindow.put_MessageDrain(hControl.Handle);
+                hr = videoWindow.put_MessageDrain(control.Handle);
                 DsError.ThrowExceptionForHR(hr);
 
                 hr = videoWindow.put_WindowStyle(WindowStyle.Child | WindowStyle.ClipSiblings | WindowStyle.ClipChildren);
@@ -348,7 +347,7 @@ namespace CameraMouse.VideoCapture
                 hr = videoWindow.put_Visible(OABool.True);
                 DsError.ThrowExceptionForHR(hr);
 
-                Rectangle rc = hControl.ClientRectangle;
+                Rectangle rc = control.ClientRectangle;
                 hr = videoWindow.SetWindowPosition(0, 0, rc.Right, rc.Bottom);
                 DsError.ThrowExceptionForHR(hr);
             }
@@ -645,7 +644,7 @@ namespace CameraMouse.VideoCapture
                     DsError.ThrowExceptionForHR(hr);
 
                     // Create and display the OlePropertyFrame
-                    Object filterObj = (Object)filter;
+                    Object filterObj = filter;
                     // OleCreatePropertyFrame is modal and returns only when the dialog is closed.
                     hr = OleCreatePropertyFrame(winHandle, 0, 0, filterInfo.achName, 1, ref filterObj,
                     caGUID.cElems, caGUID.pElems, 0, 0, IntPtr.Zero);
